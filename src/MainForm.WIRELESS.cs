@@ -243,6 +243,7 @@ namespace LanviRa
 		}
 		private void WirelessLoadBtn_Click(object sender, EventArgs e)
 		{
+			InfoReLoad();
 		}
 		void ipRadioButton_CheckedChanged(object sender, EventArgs e)
 		{

@@ -13,6 +13,115 @@ namespace LanviRa
 {
     public partial class MainForm : System.Windows.Forms.Form
     {
+        // Packet header: [1] and [2] hold the payload length + 2, low byte first, [11] IOMode,
+        // [LOKET_HEADER_LENGTH] the command and [13] the item; the payload starts 2 bytes after
+        // LOKET_HEADER_LENGTH.
+        private const int LOKET_HEADER_LENGTH = 12;
+        private const int LOGIN_TIMER_INTERVAL = 1000;
+
+        // Model names as the module reports them in the common reply: DT serial, UT USB, TL LAN,
+        // TW wireless.
+        private const string ZALVEVIK_DT_DIO = "ZALVEVIK-DT-DIO";
+        private const string ZALVEVIK_DT_AI = "ZALVEVIK-DT-AI";
+        private const string ZALVEVIK_UT_DIO = "ZALVEVIK-UT-DIO";
+        private const string ZALVEVIK_UT_AI = "ZALVEVIK-UT-AI";
+        private const string ZALVEVIK_TL_DIO = "ZALVEVIK-TL-DIO";
+        private const string ZALVEVIK_TW_DIO = "ZALVEVIK-TW-DIO";
+
+        // Serial firmware from this version on takes the interface list that can turn the error
+        // response off.
+        private const string AfterDisableResponseVersion = "1.2.0";
+
+        // Index 0 is the interface with no termination.
+        private string[] serial_interface_value = { "RS-232", "RS-485", "RS-422" };
+        private string[] serial_interface_value_disableResponseErrorCode = { "RS-232", "RS-485", "RS-422", "RS-485 (No Error Response)", "RS-422 (No Error Response)" };
+
+        private string[] Channel_24_Text_EU = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13" };
+        private string[] Channel_24_Text_KR = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13" };
+        private string[] Channel_24_Text_JP = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13", "14" };
+        private string[] Channel_24_Text_US = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11" };
+        private string[] Channel_24_Text_ID = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13" };
+        private string[] Channel_24_Text_RU = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13" };
+        private string[] Channel_24_Text_TW = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11" };
+        private string[] Channel_5_Text_EU = { "36", "40", "44", "48", "52", "56", "60", "64", "100", "104", "108", "112", "116", "120", "124", "128", "132", "136", "140" };
+        private string[] Channel_5_Text_KR = { "36", "40", "44", "48", "52", "56", "60", "64", "100", "104", "108", "112", "116", "120", "124", "149", "153", "157", "161" };
+        private string[] Channel_5_Text_JP = { "36", "40", "44", "48", "52", "56", "60", "64", "100", "104", "108", "112", "116", "120", "124", "128", "132", "136", "140" };
+        private string[] Channel_5_Text_US = { "36", "40", "44", "48", "52", "56", "60", "64", "100", "104", "108", "112", "116", "120", "124", "128", "132", "136", "140", "144", "149", "153", "157", "161", "165" };
+        private string[] Channel_5_Text_ID = { "149", "153", "157", "161" };
+        private string[] Channel_5_Text_RU = { "36", "40", "44", "48", "52", "56", "60", "64", "132", "136", "140", "149", "153", "157", "161", "165" };
+        private string[] Channel_5_Text_TW = { "56", "60", "64", "100", "104", "108", "112", "116", "120", "124", "128", "132", "136", "140", "149", "153", "157", "161", "165" };
+
+        // Station and access point security lists; the access point has no WEP.
+        private string[] Security_Text = { "Open", "WEP", "WPA_PSK", "WPA2_PSK", "WPA2_EAP" };
+        private string[] SecuritySoftap_Text = { "Open", "WPA_PSK", "WPA2_PSK", "WPA2_EAP" };
+
+        private enum ConnectType { ConnectSerial = 0, ConnectSocket = 1, ConnectNone }
+
+        private int connectState = (int)ConnectType.ConnectNone;
+        private int IOMode = -1;
+        private string LoginID = "";
+        private string LoginPW = "";
+        private bool LoginState = false;
+        private byte[] SET_IO_PACKET = null;
+        private string WirelessNetworkMode = "0";
+        private byte[] LoketHeader_Write = new byte[14];
+
+        private SerialPort serialPort;
+        private Socket mainSock;
+        private ConnectForm connectForm;
+        private APScanForm aPScanForm;
+
+        private System.Timers.Timer LoginTimer = new System.Timers.Timer(LOGIN_TIMER_INTERVAL);
+        private System.Timers.Timer DisconnectTimer = new System.Timers.Timer(LOGIN_TIMER_INTERVAL);
+
+        private Action<byte[]> _setCommon, _setIO, _setSerial, _setNetwork;
+        private MethodInvoker _disconnect;
+        private Action<string, string> _MessageBox;
+
+        // No button art exists: blank placeholders, the buttons carry their Text.
+        private Image IMG_INFORMATION = new Bitmap(1, 1), IMG_IO = new Bitmap(1, 1), IMG_DIO = new Bitmap(1, 1),
+            IMG_AI = new Bitmap(1, 1), IMG_SERIAL = new Bitmap(1, 1), IMG_USB = new Bitmap(1, 1), IMG_LAN = new Bitmap(1, 1);
+
+        // Channel controls, 4 each in channel order; filled in InitializeComponent.
+        private RadioButton[] io_type_io_rbtn, io_type_counter_rbtn, io_type_pwm_rbtn, do_value_low_rbtn, do_value_high_rbtn,
+            ai_type_voltage_rbtn, ai_type_current_rbtn;
+        private Button[] dio_counter_btn;
+        private Label[] dio_counter_label;
+        private TextBox[] dio_pwmhigh_tbox, dio_pwmlow_tbox;
+        private ComboBox[] ai_gain_combobox;
+
+        public MainForm()
+        {
+            InitializeComponent();
+
+            _setCommon = SetCommon;
+            _setIO = SetIO;
+            _setSerial = SetSerial;
+            _setNetwork = SetNetwork;
+            _disconnect = DisconnectAction;
+            _MessageBox = ShowMessageBox;
+
+            serial_interval_tbox.LostFocus += Serial_interval_tbox_LostFocus;
+            usb_interval_tbox.LostFocus += Serial_interval_tbox_LostFocus;
+            NetworkDataSendIntervalTBox.LostFocus += Network_interval_tbox_LostFocus;
+
+            LoginTimer.Elapsed += LoginTimer_Elapsed;
+            DisconnectTimer.Elapsed += DisconnectTimer_Elapsed;
+
+            serial_interface_combobox.Items.AddRange(serial_interface_value);
+
+            // Initial selections, so the wireless handlers fill their dependent lists.
+            WirelessCountryCBox.SelectedIndex = 0;
+            WirelessModeCBox.SelectedIndex = 4;
+            WirelessConnTypeCBox.SelectedIndex = 0;
+            WirelessStaticRBtn.Checked = true;
+            WirelessAlgorithmCBox.SelectedIndex = 0;
+            WirelessEAPTypeCBox.SelectedIndex = 0;
+
+            DeviceMode_ChangeAction();
+            ProgressPanel.BringToFront();
+        }
+
         /// <summary>
         /// Rebuilds the channel choices from the selected country group and wireless mode: mode
         /// index 0 to 4 offers 2.4 GHz channels only, index 5 offers 5 GHz only, and index 6 or
@@ -925,6 +1034,199 @@ namespace LanviRa
             {
                 MessageBoxEx.Show(this, data, id);
             }
+        }
+
+        private void connectToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            connectForm = new ConnectForm();
+            if (connectForm.ShowDialog(this) != DialogResult.OK)
+                return;
+
+            try
+            {
+                if (connectForm.PassValue[0] == "Serial")
+                {
+                    serialPort = new SerialPort(connectForm.PassValue[1], int.Parse(connectForm.PassValue[2]));
+                    serialPort.Open();
+                    connectState = (int)ConnectType.ConnectSerial;
+                }
+                else
+                {
+                    mainSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    mainSock.Connect(connectForm.PassValue[3], int.Parse(connectForm.PassValue[4]));
+                    connectState = (int)ConnectType.ConnectSocket;
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowMessageBox(ex.Message, "Connect Error");
+                return;
+            }
+
+            new System.Threading.Thread(ReceiveThread) { IsBackground = true }.Start();
+            // The login goes out when LoginTimer elapses.
+            LoginTimer.Start();
+        }
+
+        /// <summary>
+        /// Asks the module to reboot; DisconnectTimer then drops the link.
+        /// </summary>
+        private void rebootToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            SendData("\r\n", 0x53, 6);
+            DisconnectTimer.Start();
+        }
+
+        /// <summary>
+        /// Sends one packet over the open link: the 14-byte header with the payload length + 2
+        /// (low byte first), IOMode, command and item, then the payload as ASCII.
+        /// </summary>
+        private void SendData(string data, int command, int item)
+        {
+            byte[] payload = System.Text.Encoding.ASCII.GetBytes(data);
+            LoketHeader_Write[1] = (byte)((payload.Length + 2) % 256);
+            LoketHeader_Write[2] = (byte)((payload.Length + 2) / 256);
+            LoketHeader_Write[11] = (byte)(IOMode);
+            LoketHeader_Write[LOKET_HEADER_LENGTH] = (byte)command;
+            LoketHeader_Write[13] = (byte)item;
+
+            byte[] packet = new byte[LoketHeader_Write.Length + payload.Length];
+            Array.Copy(LoketHeader_Write, 0, packet, 0, LoketHeader_Write.Length);
+            Array.Copy(payload, 0, packet, LoketHeader_Write.Length, payload.Length);
+
+            try
+            {
+                if (connectState == (int)ConnectType.ConnectSerial)
+                {
+                    serialPort.Write(packet, 0, packet.Length);
+                }
+                else if (connectState == (int)ConnectType.ConnectSocket)
+                {
+                    mainSock.Send(packet);
+                }
+            }
+            catch (Exception ex)
+            {
+                // A lost link is reported by the read side.
+                Console.WriteLine(ex?.ToString() ?? "");
+            }
+        }
+
+        /// <summary>
+        /// Reads the open link on its own thread (SerialPort.DataReceived never fires under Mono),
+        /// gathers whole packets by the header's length and hands each reply to its Set method by
+        /// item. A link that closes or fails brings the window back to logged out.
+        /// </summary>
+        private void ReceiveThread()
+        {
+            bool serial = connectState == (int)ConnectType.ConnectSerial;
+            byte[] buffer = new byte[4096];
+            System.Collections.Generic.List<byte> received = new System.Collections.Generic.List<byte>();
+
+            try
+            {
+                while (true)
+                {
+                    int count = serial ? serialPort.Read(buffer, 0, buffer.Length) : mainSock.Receive(buffer);
+                    if (count <= 0)
+                        break;
+                    received.AddRange(new ArraySegment<byte>(buffer, 0, count));
+
+                    // A whole packet is LOKET_HEADER_LENGTH + the length in bytes 1 and 2.
+                    while (received.Count > 2 && received.Count >= LOKET_HEADER_LENGTH + received[1] + received[2] * 256)
+                    {
+                        int length = LOKET_HEADER_LENGTH + received[1] + received[2] * 256;
+                        byte[] packet = received.GetRange(0, length).ToArray();
+                        received.RemoveRange(0, length);
+
+                        if (packet[13] == 1)
+                        {
+                            SetCommon(packet);
+                            BeginInvoke(new MethodInvoker(LoginAction));
+                        }
+                        else if (packet[13] == 2)
+                        {
+                            // Kept for SetCommon, which replays it once IOMode is known.
+                            SET_IO_PACKET = packet;
+                            SetIO(packet);
+                        }
+                        else if (packet[13] == 3)
+                        {
+                            SetSerial(packet);
+                        }
+                        else if (packet[13] == 5)
+                        {
+                            SetNetwork(packet);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+
+            // After a reboot DisconnectTimer drops the link, and a serial port that
+            // DisconnectAction closed is not reset a second time.
+            if (!DisconnectTimer.Enabled && (!serial || serialPort.IsOpen))
+            {
+                DisconnectAction();
+            }
+        }
+
+        /// <summary>
+        /// The first common reply turns the window logged in.
+        /// </summary>
+        private void LoginAction()
+        {
+            if (LoginState)
+                return;
+            LoginState = true;
+
+            connectToolStripMenuItem.Enabled = false;
+            rebootToolStripMenuItem.Visible = true;
+            rebootToolStripMenuItem.Enabled = true;
+
+            InformationBtn.Enabled = true;
+            IOBtn.Enabled = true;
+            SerialBtn.Enabled = true;
+            InformationBtn_Click(InformationBtn, EventArgs.Empty);
+
+            if (connectState == (int)ConnectType.ConnectSerial)
+                toolStripStatusLabel1.Text = serialPort.PortName + " Connected";
+            else
+                toolStripStatusLabel1.Text = mainSock.RemoteEndPoint + " Connected";
+        }
+
+        private void InformationBtn_Click(object sender, System.EventArgs e)
+        {
+            if (IOMode == 4)
+                NetworkInformationPanel.BringToFront();
+            else
+                InformationPanel.BringToFront();
+        }
+
+        private void IOBtn_Click(object sender, System.EventArgs e)
+        {
+            if (IOMode == 1 || IOMode == 3)
+                AIPanel.BringToFront();
+            else
+                DIOPanel.BringToFront();
+        }
+
+        private void SerialBtn_Click(object sender, System.EventArgs e)
+        {
+            if (IOMode == 2 || IOMode == 3)
+                USBPanel.BringToFront();
+            else if (IOMode == 4)
+                NetworkPanel.BringToFront();
+            else
+                SerialPanel.BringToFront();
+        }
+
+        private void WirelessBtn_Click(object sender, System.EventArgs e)
+        {
+            WirelessPanel.BringToFront();
         }
     }
 }
