@@ -342,11 +342,11 @@ namespace LanviRa
             this.dio_mode_half_rbtn.Size = new Size(230, 22);
             this.dio_mode_half_rbtn.Text = "Half (CH1-2 DI, CH3-4 DO)";
             this.dio_mode_half_rbtn.CheckedChanged += new System.EventHandler(this.dio_mode_half_rbtn_CheckedChanged);
-            this.dio_mode_di_rbtn.Location = new Point(220, 20);
+            this.dio_mode_di_rbtn.Location = new Point(260, 20);
             this.dio_mode_di_rbtn.Size = new Size(46, 22);
             this.dio_mode_di_rbtn.Text = "DI";
             this.dio_mode_di_rbtn.CheckedChanged += new System.EventHandler(this.dio_mode_di_rbtn_CheckedChanged);
-            this.dio_mode_do_rbtn.Location = new Point(300, 20);
+            this.dio_mode_do_rbtn.Location = new Point(330, 20);
             this.dio_mode_do_rbtn.Size = new Size(46, 22);
             this.dio_mode_do_rbtn.Text = "DO";
             this.dio_mode_do_rbtn.CheckedChanged += new System.EventHandler(this.dio_mode_do_rbtn_CheckedChanged);
@@ -692,7 +692,7 @@ namespace LanviRa
             this.EnterPanel.Controls.Add(this.WirelessCACheckBox);
             this.EnterPanel.BorderStyle = BorderStyle.FixedSingle;
             this.EnterPanel.Location = new Point(330, 226);
-            this.EnterPanel.Size = new Size(330, 210);
+            this.EnterPanel.Size = new Size(330, 226);
             this.WirelessEAPTypeCBox.DropDownStyle = ComboBoxStyle.DropDownList;
             this.WirelessEAPTypeCBox.Items.AddRange(new object[] { "PEAPv0/EAP-MSCHAPv2", "EAP-TLS", "EAP-PEAPv1/EAP-GTC, EAP-TTLS/EAP-MSCHAPv2" });
             this.WirelessEAPTypeCBox.Location = new Point(110, 5);
