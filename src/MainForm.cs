@@ -72,7 +72,7 @@ namespace LanviRa
         private APScanForm aPScanForm;
 
         private System.Timers.Timer LoginTimer = new System.Timers.Timer(LOGIN_TIMER_INTERVAL);
-        private System.Timers.Timer DisconnectTimer = new System.Timers.Timer(LOGIN_TIMER_INTERVAL);
+        private System.Timers.Timer DisconnectTimer = new System.Timers.Timer(1000);
 
         private Action<byte[]> _setCommon, _setIO, _setSerial, _setNetwork;
         private MethodInvoker _disconnect;
