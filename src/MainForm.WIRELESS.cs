@@ -239,6 +239,7 @@ namespace LanviRa
 				}
 				
 			} catch (Exception ex) {
+				ShowMessageBox(ex.Message, "Wireless Save Error");
 			}
 		}
 		private void WirelessLoadBtn_Click(object sender, EventArgs e)
@@ -531,7 +532,7 @@ namespace LanviRa
 				WirelessTargetMACTBox.Text = aPScanForm.PassValue[1];
 				WirelessSecurityCBox.SelectedItem = aPScanForm.PassValue[2];
 			}
-			
+			aPScanForm.Dispose();
 		}
 		/// <summary>
 		/// Rebuilds the channel list from the country group and mode index: 4 or below gives only

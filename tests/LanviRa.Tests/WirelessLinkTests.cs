@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -67,6 +68,11 @@ namespace LanviRa.Tests
                 Assert.Equal("1", fields[11]);
                 Assert.Equal("2", fields[14]);
                 Assert.Empty(ui.Captions);
+
+                // A link that can no longer be written says so instead of passing for saved.
+                ui.Get<Socket>("mainSock").Shutdown(SocketShutdown.Send);
+                ui.Get<Button>("WirelessSaveBtn").PerformClick();
+                Assert.True(ui.Until(() => ui.Captions.Contains("Wireless Save Error")));
             }
         }
 
