@@ -559,13 +559,13 @@ namespace LanviRa
                     tb.Text = "30";
                 }
             }
-            catch { }
+            catch { tb.Text = "30"; }
         }
 
         private void Serial_interval_tbox_TextChanged(object sender, System.EventArgs e)
         {
             System.Windows.Forms.TextBox tb = (System.Windows.Forms.TextBox)sender;
-            Regex r_number = new Regex("[0-9]");
+            Regex r_number = new Regex("^[0-9]+$");
             try
             {
                 if (tb.Text == "")
@@ -598,13 +598,13 @@ namespace LanviRa
                     tb.Text = "50";
                 }
             }
-            catch { }
+            catch { tb.Text = "50"; }
         }
 
         private void Network_interval_tbox_TextChanged(object sender, System.EventArgs e)
         {
             System.Windows.Forms.TextBox tb = (System.Windows.Forms.TextBox)sender;
-            Regex r_number = new Regex("[0-9]");
+            Regex r_number = new Regex("^[0-9]+$");
             try
             {
                 if (tb.Text == "")
@@ -993,8 +993,8 @@ namespace LanviRa
                     }
                     else if (connectState == (int)ConnectType.ConnectSocket)
                     {
-                        // A socket that is no longer connected is not closed, and no message is
-                        // shown for it; the status still switches to Disconnected below.
+                        // A socket that is no longer connected is closed without a message; the
+                        // status still switches to Disconnected below.
                         if (mainSock.Connected)
                         {
                             SerialBtn.BackgroundImage = IMG_LAN;
@@ -1002,6 +1002,10 @@ namespace LanviRa
                             mainSock.Close();
 
                             ShowMessageBox("Socket Disconnected", "Socket Close");
+                        }
+                        else
+                        {
+                            mainSock.Close();
                         }
                     }
 
