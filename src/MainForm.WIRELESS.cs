@@ -217,9 +217,8 @@ namespace LanviRa
 				LoketHeader_Write[LOKET_HEADER_LENGTH] = 0x53;
 				LoketHeader_Write[13] = 0x04;
 				
-				// The buffer holds 14 header bytes ahead of the payload, so LoketHeader_Write must
-				// be exactly 14 long for the copy offsets below to fit.
-				byte[] APList1 = new byte[14+APList2.Length+PasswdArr.Length+APList3.Length];
+				// The buffer holds the header bytes ahead of the payload.
+				byte[] APList1 = new byte[LoketHeader_Write.Length+APList2.Length+PasswdArr.Length+APList3.Length];
 				
 				Array.Copy(LoketHeader_Write, 0, APList1, 0, LoketHeader_Write.Length);
 				// The parts go back to back in a fixed order: header, APList2, raw password bytes,
@@ -228,12 +227,12 @@ namespace LanviRa
 				Array.Copy(PasswdArr,0,APList1,LoketHeader_Write.Length+APList2.Length, PasswdArr.Length);
 				Array.Copy(System.Text.Encoding.ASCII.GetBytes(APList3),0,APList1,LoketHeader_Write.Length+APList2.Length+PasswdArr.Length, APList3.Length);
 
-				// connectState 0 writes to the serial port and 1 sends over the socket. Any other
-				// value sends nothing.
-				if (connectState == 0)
+				// A serial link writes to the port and a socket link sends over the socket. With no
+				// link nothing is sent.
+				if (connectState == (int)ConnectType.ConnectSerial)
 				{
 					serialPort.Write(APList1,0,APList1.Length);
-				} else if (connectState == 1)
+				} else if (connectState == (int)ConnectType.ConnectSocket)
 				{
 					mainSock.Send(APList1);
 				}

@@ -553,7 +553,7 @@ namespace LanviRa
                 {
                     tb.Text = "30";
                 }
-                else if (int.Parse(tb.Text) < 30 || int.Parse(tb.Text) > LOGIN_TIMER_INTERVAL)
+                else if (int.Parse(tb.Text) < 30 || int.Parse(tb.Text) > 1000)
                 {
                     MessageBoxEx.Show(this, "Please enter a value between 30-1000.", "Interval");
                     tb.Text = "30";
@@ -592,7 +592,7 @@ namespace LanviRa
                 {
                     tb.Text = "50";
                 }
-                else if (int.Parse(tb.Text) < 50 || int.Parse(tb.Text) > LOGIN_TIMER_INTERVAL)
+                else if (int.Parse(tb.Text) < 50 || int.Parse(tb.Text) > 1000)
                 {
                     MessageBoxEx.Show(this, "Please enter a value between 50-1000.", "Interval");
                     tb.Text = "50";
@@ -912,9 +912,9 @@ namespace LanviRa
         /// </summary>
         private void LoginTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            // The credentials come from fixed PassValue slots: 11 and LOKET_HEADER_LENGTH.
+            // The credentials come from fixed PassValue slots: 11 and 12.
             string Login_data = connectForm.PassValue[11] + ","
-                + connectForm.PassValue[LOKET_HEADER_LENGTH] + "\r\n";
+                + connectForm.PassValue[12] + "\r\n";
             SendData(Login_data, 82, 1);
 
             LoginTimer.Stop();
