@@ -158,24 +158,24 @@ namespace LanviRa
 				// Mode, security, algorithm and EAP type go out as list indexes, so reordering any
 				// of these combo boxes changes what the device receives. The EAP type is sent one
 				// higher than its index.
-				APList3 = APList3 + String.Format("{0}", WirelessModeCBox.SelectedIndex) + ",";
+				APList3 = APList3 + WirelessModeCBox.SelectedIndex + ",";
 				if (WirelessConnTypeCBox.SelectedIndex == 0) {
 					if (WirelessSecurityCBox.SelectedIndex == 0) {
-						APList3 = APList3 + String.Format("{0}", WirelessSecurityCBox.SelectedIndex) + ",";
+						APList3 = APList3 + WirelessSecurityCBox.SelectedIndex + ",";
 					} else {
 						// In access-point mode every security index above 0 is sent one higher
 						// (index 1 sends 2). Station mode sends the index unchanged. The two modes
 						// fill the combo box from different lists.
-						APList3 = APList3 + String.Format("{0},", WirelessSecurityCBox.SelectedIndex+1);
+						APList3 = APList3 + (WirelessSecurityCBox.SelectedIndex+1) + ",";
 					}
 					
 				} else {
-					APList3 = APList3 + String.Format("{0}", WirelessSecurityCBox.SelectedIndex) + ",";
+					APList3 = APList3 + WirelessSecurityCBox.SelectedIndex + ",";
 				}
 				
 				
 				
-				APList3 = APList3 + String.Format("{0}", WirelessAlgorithmCBox.SelectedIndex) + "," + String.Format("{0}", WirelessEAPTypeCBox.SelectedIndex+1) + ",";
+				APList3 = APList3 + WirelessAlgorithmCBox.SelectedIndex + "," + (WirelessEAPTypeCBox.SelectedIndex+1) + ",";
 				// In this branch the EAP ID slot is left empty and the anonymous ID is appended
 				// after the password.
 				if (WirelessEAPTypeCBox.SelectedIndex == 0) {

@@ -789,7 +789,7 @@ namespace LanviRa
                 {
                     if (bt.Equals(dio_counter_btn[n]))
                     {
-                        dio_counter_label[n].Text = 0.ToString();
+                        dio_counter_label[n].Text = "0";
                     }
                 }
             }
@@ -1019,7 +1019,7 @@ namespace LanviRa
                 {
                     // Any failure during the reset is only written to the console, and the steps
                     // after the failing one are skipped, which can leave connectState unchanged.
-                    Console.WriteLine(ex?.ToString() ?? "");
+                    Console.WriteLine(ex);
                 }
             }
         }
@@ -1112,7 +1112,7 @@ namespace LanviRa
             catch (Exception ex)
             {
                 // A lost link is reported by the read side.
-                Console.WriteLine(ex?.ToString() ?? "");
+                Console.WriteLine(ex);
             }
         }
 
