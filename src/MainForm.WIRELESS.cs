@@ -114,43 +114,43 @@ namespace LanviRa
 	            	PasswdArr = System.Text.Encoding.ASCII.GetBytes(WirelessPasswdTBox.Text);
 	            }
 				
-				string APList2;
+				string beforePasswd;
 				
 				
-					APList2 = WirelessSsidTBox.Text + "," + WirelessTargetSSIDTBox.Text + ",";
+					beforePasswd = WirelessSsidTBox.Text + "," + WirelessTargetSSIDTBox.Text + ",";
 				
-				APList2 = APList2 + WirelessIPAddControl.Text + "," + WirelessSubnetmaskControl.Text + ",";
+				beforePasswd = beforePasswd + WirelessIPAddControl.Text + "," + WirelessSubnetmaskControl.Text + ",";
 				
 				// In access-point mode the device's own IP address fills the gateway slot. The
 				// gateway control is disabled in that mode.
 				if (WirelessConnTypeCBox.SelectedIndex == 0) {
-					APList2 = APList2 + WirelessIPAddControl.Text + ",";
+					beforePasswd = beforePasswd + WirelessIPAddControl.Text + ",";
 				} else {
-					APList2 = APList2 + WirelessGatewayControl.Text + ",";
+					beforePasswd = beforePasswd + WirelessGatewayControl.Text + ",";
 				}
 					
-				APList2 = APList2 +  WirelessDnsControl.Text + "," + WirelessTargetMACTBox.Text + ",";
+				beforePasswd = beforePasswd +  WirelessDnsControl.Text + "," + WirelessTargetMACTBox.Text + ",";
 					
 				
 				
-				string APList3;
-				APList3 = "," + WirelessCountryCBox.Text + "," + WirelessRoamingTBox.Text + "," + WirelessNetworkMode + ",";
+				string afterPasswd;
+				afterPasswd = "," + WirelessCountryCBox.Text + "," + WirelessRoamingTBox.Text + "," + WirelessNetworkMode + ",";
 				
 				if (WirelessConnTypeCBox.SelectedIndex == 0)
 				{
-					APList3 = APList3 + "1" + ",";
+					afterPasswd = afterPasswd + "1" + ",";
 				} else if (WirelessConnTypeCBox.SelectedIndex == 1) {
-					APList3 = APList3 + "3" + ",";//STA
+					afterPasswd = afterPasswd + "3" + ",";//STA
 				}
 				
 				if (WirelessChanCBox.Text == "Auto(2.4G)") {
 					// The automatic choices are sent as channel codes 0 for 2.4 GHz and 35 for 5
 					// GHz. Any other entry is sent as its displayed text.
-					APList3 = APList3 + "0" + ",";
+					afterPasswd = afterPasswd + "0" + ",";
 				} else if (WirelessChanCBox.Text == "Auto(5G)") {
-					APList3 = APList3 + "35" + ",";
+					afterPasswd = afterPasswd + "35" + ",";
 				} else {
-					APList3 = APList3 + WirelessChanCBox.Text + ",";
+					afterPasswd = afterPasswd + WirelessChanCBox.Text + ",";
 				}
 				
 				
@@ -158,83 +158,83 @@ namespace LanviRa
 				// Mode, security, algorithm and EAP type go out as list indexes, so reordering any
 				// of these combo boxes changes what the device receives. The EAP type is sent one
 				// higher than its index.
-				APList3 = APList3 + WirelessModeCBox.SelectedIndex + ",";
+				afterPasswd = afterPasswd + WirelessModeCBox.SelectedIndex + ",";
 				if (WirelessConnTypeCBox.SelectedIndex == 0) {
 					if (WirelessSecurityCBox.SelectedIndex == 0) {
-						APList3 = APList3 + WirelessSecurityCBox.SelectedIndex + ",";
+						afterPasswd = afterPasswd + WirelessSecurityCBox.SelectedIndex + ",";
 					} else {
 						// In access-point mode every security index above 0 is sent one higher
 						// (index 1 sends 2). Station mode sends the index unchanged. The two modes
 						// fill the combo box from different lists.
-						APList3 = APList3 + (WirelessSecurityCBox.SelectedIndex+1) + ",";
+						afterPasswd = afterPasswd + (WirelessSecurityCBox.SelectedIndex+1) + ",";
 					}
 					
 				} else {
-					APList3 = APList3 + WirelessSecurityCBox.SelectedIndex + ",";
+					afterPasswd = afterPasswd + WirelessSecurityCBox.SelectedIndex + ",";
 				}
 				
 				
 				
-				APList3 = APList3 + WirelessAlgorithmCBox.SelectedIndex + "," + (WirelessEAPTypeCBox.SelectedIndex+1) + ",";
+				afterPasswd = afterPasswd + WirelessAlgorithmCBox.SelectedIndex + "," + (WirelessEAPTypeCBox.SelectedIndex+1) + ",";
 				// In this branch the EAP ID slot is left empty and the anonymous ID is appended
 				// after the password.
 				if (WirelessEAPTypeCBox.SelectedIndex == 0) {
 					if (WirelessAnonymousIDChkBox.Checked) {
-						APList3 = APList3 + "," + WirelessEAPPWTBox.Text + "," + WirelessAnonymousIDTBox.Text;
+						afterPasswd = afterPasswd + "," + WirelessEAPPWTBox.Text + "," + WirelessAnonymousIDTBox.Text;
 					} else {
-						APList3 = APList3 + WirelessEAPIDTBox.Text + "," + WirelessEAPPWTBox.Text + ",";
+						afterPasswd = afterPasswd + WirelessEAPIDTBox.Text + "," + WirelessEAPPWTBox.Text + ",";
 					}
 				} else {
-					APList3 = APList3 + WirelessEAPIDTBox.Text + "," + WirelessEAPPWTBox.Text + ",";
+					afterPasswd = afterPasswd + WirelessEAPIDTBox.Text + "," + WirelessEAPPWTBox.Text + ",";
 				}
 				
 				// The hidden-SSID flag is sent as 1 when checked and 0 when not.
 				if (WirelessHiddenSSIDChkBox.Checked) {
-					APList3 = APList3 + ",1";
+					afterPasswd = afterPasswd + ",1";
 				} else {
-					APList3 = APList3 + ",0";
+					afterPasswd = afterPasswd + ",0";
 				}
 				
 				//add CACheck;
 				if (WirelessCACheckBox.Checked) {
 					// This flag is sent inverted: 0 when the box is checked and 1 when it is
 					// clear.
-					APList3 = APList3 + ",0";
+					afterPasswd = afterPasswd + ",0";
 				} else {
-					APList3 = APList3 + ",1";
+					afterPasswd = afterPasswd + ",1";
 				}
 				
 				//add Finished;
-				APList3 = APList3 + "\r\n";
+				afterPasswd = afterPasswd + "\r\n";
 
 				// The length field is little-endian, low byte first, and counts the payload plus
 				// 2. The lengths are character counts, and ASCII encoding gives one byte per
 				// character, so they match the bytes copied below. For example, 40 + 13 + 60 + 2 =
 				// 117 gives [1]=117 and [2]=0, while 300 gives [1]=44 and [2]=1.
-				LoketHeader_Write[1] = (byte)((APList2.Length + PasswdArr.Length + APList3.Length +2)%256);
-                LoketHeader_Write[2] = (byte)((APList2.Length + PasswdArr.Length + APList3.Length +2)/256);
+				LoketHeader_Write[1] = (byte)((beforePasswd.Length + PasswdArr.Length + afterPasswd.Length +2)%256);
+                LoketHeader_Write[2] = (byte)((beforePasswd.Length + PasswdArr.Length + afterPasswd.Length +2)/256);
 				LoketHeader_Write[11] = (byte)(IOMode);
 				LoketHeader_Write[LOKET_HEADER_LENGTH] = 0x53;
 				LoketHeader_Write[13] = 0x04;
 				
 				// The buffer holds the header bytes ahead of the payload.
-				byte[] APList1 = new byte[LoketHeader_Write.Length+APList2.Length+PasswdArr.Length+APList3.Length];
+				byte[] packet = new byte[LoketHeader_Write.Length+beforePasswd.Length+PasswdArr.Length+afterPasswd.Length];
 				
-				Array.Copy(LoketHeader_Write, 0, APList1, 0, LoketHeader_Write.Length);
-				// The parts go back to back in a fixed order: header, APList2, raw password bytes,
-				// then APList3. Each offset is the sum of the lengths before it.
-				Array.Copy(System.Text.Encoding.ASCII.GetBytes(APList2),0,APList1,LoketHeader_Write.Length, APList2.Length);
-				Array.Copy(PasswdArr,0,APList1,LoketHeader_Write.Length+APList2.Length, PasswdArr.Length);
-				Array.Copy(System.Text.Encoding.ASCII.GetBytes(APList3),0,APList1,LoketHeader_Write.Length+APList2.Length+PasswdArr.Length, APList3.Length);
+				Array.Copy(LoketHeader_Write, 0, packet, 0, LoketHeader_Write.Length);
+				// The parts go back to back in a fixed order: header, beforePasswd, raw password bytes,
+				// then afterPasswd. Each offset is the sum of the lengths before it.
+				Array.Copy(System.Text.Encoding.ASCII.GetBytes(beforePasswd),0,packet,LoketHeader_Write.Length, beforePasswd.Length);
+				Array.Copy(PasswdArr,0,packet,LoketHeader_Write.Length+beforePasswd.Length, PasswdArr.Length);
+				Array.Copy(System.Text.Encoding.ASCII.GetBytes(afterPasswd),0,packet,LoketHeader_Write.Length+beforePasswd.Length+PasswdArr.Length, afterPasswd.Length);
 
 				// A serial link writes to the port and a socket link sends over the socket. With no
 				// link nothing is sent.
 				if (connectState == (int)ConnectType.ConnectSerial)
 				{
-					serialPort.Write(APList1,0,APList1.Length);
+					serialPort.Write(packet,0,packet.Length);
 				} else if (connectState == (int)ConnectType.ConnectSocket)
 				{
-					mainSock.Send(APList1);
+					mainSock.Send(packet);
 				}
 				
 			} catch (Exception ex) {
@@ -260,7 +260,7 @@ namespace LanviRa
 					WirelessGatewayControl.Enabled = true;
 				}
 				// WirelessNetworkMode is "0" for static and "1" for DHCP. It is written into the
-				// fourth field of APList3.
+				// fourth field of afterPasswd.
 				WirelessNetworkMode = "0";
 			}
 			else
